@@ -106,19 +106,6 @@ namespace TelroVo
         }
 
         /// <summary>
-        /// Clears the chest's ZDO "InUse" value before the original open handler runs. It only does
-        /// this when the view is valid.
-        /// </summary>
-        [HarmonyPatch(typeof(Container), "RPC_RequestOpen")]
-        [HarmonyPrefix]
-        private static void SandikAcmaIstegiIzinVer(Container __instance)
-        {
-            if (!ModAktif.Value) return;
-            ZNetView nv = __instance.GetComponent<ZNetView>();
-            if (nv != null && nv.IsValid()) nv.GetZDO().Set("InUse", 0);
-        }
-
-        /// <summary>
         /// This postfix appends the chest's category name and the hotkey hints to the existing
         /// hover text.
         /// </summary>

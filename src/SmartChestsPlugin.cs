@@ -36,7 +36,7 @@ namespace TelroVo
                             ModVersion = "5.0.0";
 
         /// <summary>
-        /// Master switch; the two Harmony patches and Update return early when it is false.
+        /// Master switch; the three Harmony patches and Update return early when it is false.
         /// </summary>
         public static BepInEx.Configuration.ConfigEntry<bool> ModAktif;
         /// <summary>
@@ -90,7 +90,7 @@ namespace TelroVo
             CorePlugin.AyarEkle("Akilli Sandiklar", "Ev Bosaltma Menzili (m)", "Uzaktan envanter bosaltma yaricapi (10m - 75m).", EvBosaltMenzili, 10f, 75f);
 
             // Registers the patches under the mod's GUID; the attributed methods below are the
-            // IsInUse prefix and the GetHoverText postfix.
+            // IsInUse and RPC_RequestOpen prefixes and the GetHoverText postfix.
             new Harmony(ModGUID).PatchAll(typeof(SmartChestsPlugin));
         }
 
@@ -112,6 +112,19 @@ namespace TelroVo
                 return false; // Orijinal kilit kodlarinin calismasini durdur
             }
             return true;
+        }
+
+        /// <summary>
+        /// Clears the chest's ZDO "InUse" value before the original open handler runs. It only does
+        /// this when the view is valid.
+        /// </summary>
+        [HarmonyPatch(typeof(Container), "RPC_RequestOpen")]
+        [HarmonyPrefix]
+        private static void SandikAcmaIstegiIzinVer(Container __instance)
+        {
+            if (!ModAktif.Value) return;
+            ZNetView nv = __instance.GetComponent<ZNetView>();
+            if (nv != null && nv.IsValid()) nv.GetZDO().Set("InUse", 0);
         }
 
         /// <summary>
