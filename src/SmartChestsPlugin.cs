@@ -437,14 +437,13 @@ namespace TelroVo
                     {
                         if (item.m_stack <= 0) break;
                         // The transfer leaves item.m_stack untouched, so the source count is
-                        // updated here: the item is removed when all of it fitted and reduced
-                        // otherwise. For example, a stack of 30 with 20 added leaves 10 for the
-                        // next target.
+                        // reduced here and the item is removed once all of it fitted. For
+                        // example, a stack of 30 with 20 added leaves 10 for the next target.
                         int eklenen = StackVeBosYereAktar(hedef.GetInventory(), item, item.m_stack);
                         if (eklenen > 0)
                         {
-                            if (eklenen >= item.m_stack) inv.RemoveItem(item);
-                            else item.m_stack -= eklenen;
+                            item.m_stack -= eklenen;
+                            if (item.m_stack <= 0) inv.RemoveItem(item);
                             // hareketSayisi counts each source-to-target transfer, so one item
                             // split across two chests counts twice.
                             guncellenen.Add(sandik); guncellenen.Add(hedef); hareketSayisi++;
