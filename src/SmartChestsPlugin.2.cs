@@ -180,7 +180,7 @@ namespace TelroVo
             // the window closes.
             if (seciliSandik == null || !seciliSandik.IsValid())
             {
-                if (seciliSandik != null) PencereyiKapat();
+                if ((object)seciliSandik != null) PencereyiKapat();
                 return;
             }
 

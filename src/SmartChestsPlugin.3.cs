@@ -111,7 +111,7 @@ namespace TelroVo
         private void OnGUI()
         {
             // Closes the picker if the chest's network view has become invalid while it is shown.
-            if (seciliSandik == null || !seciliSandik.IsValid()) { if (seciliSandik != null) PencereyiKapat(); return; }
+            if (seciliSandik == null || !seciliSandik.IsValid()) { if ((object)seciliSandik != null) PencereyiKapat(); return; }
 
             GUI.depth = -100;
 

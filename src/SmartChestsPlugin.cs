@@ -227,13 +227,14 @@ namespace TelroVo
 
         /// <summary>
         /// Draws the category picker on each GUI event while a chest is selected; if that chest's
-        /// network view has become invalid, the picker closes itself.
+        /// network view has become invalid or the chest was destroyed, the picker closes itself.
         /// </summary>
         private void OnGUI()
         {
             if (seciliSandik == null || !seciliSandik.IsValid())
             {
-                if (seciliSandik != null) PencereyiKapat();
+                // A destroyed chest compares equal to null, so the reference itself is checked.
+                if ((object)seciliSandik != null) PencereyiKapat();
                 return;
             }
 
