@@ -278,9 +278,9 @@ namespace TelroVo
                 // gives column 1 and row 0, so bx = x + 335 and by = y + 46.
                 int sutun = (i - 1) / 8; int satir = (i - 1) % 8;
                 float bx = x + 15 + (sutun * 320), by = y + 46 + (satir * 34);
-                string sub = (i == mevcut ? ">>> " : "") + EsyaKategorileri.KategoriAdi(i);
+                string butonYazisi = (i == mevcut ? ">>> " : "") + EsyaKategorileri.KategoriAdi(i);
 
-                if (GUI.Button(new Rect(bx, by, 310, 30), sub))
+                if (GUI.Button(new Rect(bx, by, 310, 30), butonYazisi))
                 {
                     // Takes ownership of the chest's network object before writing its tag, the
                     // same ownership the transfers later require through IsOwner.
@@ -329,8 +329,8 @@ namespace TelroVo
             {
                 if (mevcut.m_shared.m_name == item.m_shared.m_name && mevcut.m_quality == item.m_quality && mevcut.m_variant == item.m_variant && mevcut.m_stack < mevcut.m_shared.m_maxStackSize)
                 {
-                    int copy = Mathf.Min(mevcut.m_shared.m_maxStackSize - mevcut.m_stack, item.m_stack);
-                    mevcut.m_stack += copy; item.m_stack -= copy;
+                    int sigan = Mathf.Min(mevcut.m_shared.m_maxStackSize - mevcut.m_stack, item.m_stack);
+                    mevcut.m_stack += sigan; item.m_stack -= sigan;
                     if (item.m_stack <= 0) return true;
                 }
             }
@@ -340,11 +340,11 @@ namespace TelroVo
             int w = hedefInv.GetWidth(), h = hedefInv.GetHeight();
             for (int y = 0; y < h; y++)
             {
-                for (int xx = 0; xx < w; xx++)
+                for (int x = 0; x < w; x++)
                 {
-                    if (hedefInv.GetItemAt(xx, y) == null)
+                    if (hedefInv.GetItemAt(x, y) == null)
                     {
-                        item.m_gridPos = new Vector2i(xx, y);
+                        item.m_gridPos = new Vector2i(x, y);
                         return hedefInv.AddItem(item);
                     }
                 }
@@ -381,13 +381,13 @@ namespace TelroVo
             {
                 for (int y = 0; y < yukseklik && kalan > 0; y++)
                 {
-                    for (int xx = 0; xx < genislik && kalan > 0; xx++)
+                    for (int x = 0; x < genislik && kalan > 0; x++)
                     {
-                        if (hedefInv.GetItemAt(xx, y) == null)
+                        if (hedefInv.GetItemAt(x, y) == null)
                         {
                             ItemDrop.ItemData yeni = kaynak.Clone();
                             int doldurulacak = Mathf.Min(kalan, kaynak.m_shared.m_maxStackSize);
-                            yeni.m_stack = doldurulacak; yeni.m_gridPos = new Vector2i(xx, y);
+                            yeni.m_stack = doldurulacak; yeni.m_gridPos = new Vector2i(x, y);
                             // The remainder drops only when AddItem accepts the clone, so a
                             // refused add leaves that amount for the next free cell.
                             if (hedefInv.AddItem(yeni)) kalan -= doldurulacak;
@@ -478,18 +478,18 @@ namespace TelroVo
                 if (item == null || item.m_stack <= 0) continue;
 
                 int hedefNo = EsyaKategorileri.KategoriBul(item);
-                // orijinalStack is the running amount still to be placed; it is written back to
+                // kalanStack is the running amount still to be placed; it is written back to
                 // the item after each chest.
-                int orijinalStack = item.m_stack;
+                int kalanStack = item.m_stack;
                 string aranacakAd = item.m_shared.m_name;
 
                 // Candidates must be owned locally, have an inventory and not be open; ownership
                 // is checked again for each chest below.
-                var siraliSandiklar = hedefSandiklar.Where(s => { ZNetView nv = s != null ? s.GetComponentInParent<ZNetView>() : null; if (nv == null || !nv.IsValid() || !nv.IsOwner() || s.GetInventory() == null || SandikAcikMi(s)) return false; int secilenNo = s.GetComponent<ZNetView>().GetZDO().GetInt("Dorvovik_SandikNo", 0); bool esyaVarMi = s.GetInventory().GetAllItems().Any(x => x.m_shared.m_name == aranacakAd); return (hedefNo > 0 && secilenNo == hedefNo) || esyaVarMi; }).OrderByDescending(s => { int nNo = s.GetComponent<ZNetView>().GetZDO().GetInt("Dorvovik_SandikNo", 0); return hedefNo > 0 && nNo == hedefNo ? 3 : (s.GetInventory().GetAllItems().Any(x => x.m_shared.m_name == aranacakAd) ? 2 : 1); }).ThenBy(s => Vector3.Distance(player.transform.position, s.transform.position));
+                var siraliSandiklar = hedefSandiklar.Where(s => { ZNetView nv = s != null ? s.GetComponentInParent<ZNetView>() : null; if (nv == null || !nv.IsValid() || !nv.IsOwner() || s.GetInventory() == null || SandikAcikMi(s)) return false; int sandikNo = s.GetComponent<ZNetView>().GetZDO().GetInt("Dorvovik_SandikNo", 0); bool esyaVarMi = s.GetInventory().GetAllItems().Any(x => x.m_shared.m_name == aranacakAd); return (hedefNo > 0 && sandikNo == hedefNo) || esyaVarMi; }).OrderByDescending(s => { int sandikNo = s.GetComponent<ZNetView>().GetZDO().GetInt("Dorvovik_SandikNo", 0); return hedefNo > 0 && sandikNo == hedefNo ? 3 : (s.GetInventory().GetAllItems().Any(x => x.m_shared.m_name == aranacakAd) ? 2 : 1); }).ThenBy(s => Vector3.Distance(player.transform.position, s.transform.position));
 
                 foreach (var hedef in siraliSandiklar.ToList())
                 {
-                    if (orijinalStack <= 0) break;
+                    if (kalanStack <= 0) break;
                     Inventory hInv = hedef.GetInventory();
                     if (hInv != null)
                     {
@@ -505,18 +505,18 @@ namespace TelroVo
                         // leaving 20.
                         foreach (var mevcut in tumEsyalar)
                         {
-                            if (orijinalStack <= 0) break;
+                            if (kalanStack <= 0) break;
                             if (mevcut != null && mevcut.m_shared.m_name == aranacakAd && mevcut.m_quality == item.m_quality && mevcut.m_variant == item.m_variant && mevcut.m_stack < mevcut.m_shared.m_maxStackSize)
                             {
-                                int sigan = Mathf.Min(mevcut.m_shared.m_maxStackSize - mevcut.m_stack, orijinalStack);
-                                mevcut.m_stack += sigan; orijinalStack -= sigan; eklenenMiktar += sigan;
+                                int sigan = Mathf.Min(mevcut.m_shared.m_maxStackSize - mevcut.m_stack, kalanStack);
+                                mevcut.m_stack += sigan; kalanStack -= sigan; eklenenMiktar += sigan;
                             }
                         }
 
                         // The remaining amount goes as one clone into the first empty cell found
                         // row by row; in the example above, the 20 land there and the player's
                         // item is removed.
-                        if (orijinalStack > 0 && hInv.NrOfItems() < totalSlots)
+                        if (kalanStack > 0 && hInv.NrOfItems() < totalSlots)
                         {
                             Vector2i bosYer = new Vector2i(-1, -1);
                             // The outer loop stops once bosYer.x is set, because the inner break
@@ -529,8 +529,8 @@ namespace TelroVo
                             if (bosYer.x >= 0)
                             {
                                 ItemDrop.ItemData kopyaEsya = item.Clone();
-                                kopyaEsya.m_stack = orijinalStack; kopyaEsya.m_gridPos = bosYer;
-                                if (hInv.AddItem(kopyaEsya)) { eklenenMiktar += orijinalStack; orijinalStack = 0; }
+                                kopyaEsya.m_stack = kalanStack; kopyaEsya.m_gridPos = bosYer;
+                                if (hInv.AddItem(kopyaEsya)) { eklenenMiktar += kalanStack; kalanStack = 0; }
                             }
                         }
 
@@ -538,14 +538,14 @@ namespace TelroVo
                         {
                             // On a partial fit, the item stays on the player with the smaller
                             // stack and the next chest is tried.
-                            if (orijinalStack <= 0) pInv.RemoveItem(item);
-                            else item.m_stack = orijinalStack;
+                            if (kalanStack <= 0) pInv.RemoveItem(item);
+                            else item.m_stack = kalanStack;
                             // Each chest that received something is saved right away and counted
                             // once for this item.
                             SandikKaydet(hedef); sandikHareketSayisi++;
                             Debug.Log(string.Format("[TelroVo] BASARILI: {0} | Eklenen: {1} | SandikPos: {2} | Doluluk: {3}/{4}", aranacakAd, eklenenMiktar, hedef.transform.position, hInv.NrOfItems(), totalSlots));
                         }
-                        if (orijinalStack <= 0) break;
+                        if (kalanStack <= 0) break;
                     }
                 }
             }
