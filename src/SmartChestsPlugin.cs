@@ -134,8 +134,7 @@ namespace TelroVo
         private static bool SandikAcikMi(Container c)
         {
             if (c == null || InventoryGui.instance == null || !InventoryGui.IsVisible()) return false;
-            Container activeContainer = Traverse.Create(InventoryGui.instance).Field("m_currentContainer").GetValue<Container>();
-            return activeContainer == c;
+            return Traverse.Create(InventoryGui.instance).Field("m_currentContainer").GetValue<Container>() == c;
         }
 
         /// <summary>
